@@ -1169,34 +1169,38 @@ public class MatchController : MonoBehaviour
         BallTransform.gameObject.GetComponent<BallObject>().JustCollide = false;
     }
 
+    public void GeneratePlayers()
+    {
+        gameController.playerGenerated = true;
+
+        GameObject instancePlayerGoalKHome = Instantiate(gameController.CharactersPrefabs[4], HomeTeamPlayers[0].gameObject.transform);
+        instancePlayerGoalKHome.transform.localPosition = new Vector3(0f, -1f, 0f);
+        instancePlayerGoalKHome.transform.localScale = gameController.CharactersScale;
+
+        GameObject instancePlayerGoalKAway = Instantiate(gameController.CharactersPrefabs[5], AwayTeamPlayers[0].gameObject.transform);
+        instancePlayerGoalKAway.transform.localPosition = new Vector3(0f, -1f, 0f);
+        instancePlayerGoalKAway.transform.localScale = gameController.CharactersScale;
+
+        for(int i = 1; i < HomeTeamPlayers.Length; i++)
+        {
+            GameObject instancePlayerHome = Instantiate(gameController.CharactersPrefabs[2], HomeTeamPlayers[i].gameObject.transform);
+            instancePlayerHome.transform.localPosition = new Vector3(0f, -1f, 0f);
+            instancePlayerHome.transform.localScale = gameController.CharactersScale;
+        }
+
+        for(int i = 1; i < AwayTeamPlayers.Length; i++)
+        {
+            GameObject instancePlayerAway = Instantiate(gameController.CharactersPrefabs[3], AwayTeamPlayers[i].gameObject.transform);
+            instancePlayerAway.transform.localPosition = new Vector3(0f, -1f, 0f);
+            instancePlayerAway.transform.localScale = gameController.CharactersScale;
+        }
+    }
+
     public IEnumerator CelebrationInit(bool isTesting)
     {
         if(!gameController.playerGenerated)
         {
-            gameController.playerGenerated = true;
-
-            GameObject instancePlayerGoalKHome = Instantiate(gameController.CharactersPrefabs[4], HomeTeamPlayers[0].gameObject.transform);
-            instancePlayerGoalKHome.transform.localPosition = new Vector3(0f, -1f, 0f);
-            instancePlayerGoalKHome.transform.localScale = gameController.CharactersScale;
-
-            GameObject instancePlayerGoalKAway = Instantiate(gameController.CharactersPrefabs[5], AwayTeamPlayers[0].gameObject.transform);
-            instancePlayerGoalKAway.transform.localPosition = new Vector3(0f, -1f, 0f);
-            instancePlayerGoalKAway.transform.localScale = gameController.CharactersScale;
-
-            for(int i = 1; i < HomeTeamPlayers.Length; i++)
-            {
-                GameObject instancePlayerHome = Instantiate(gameController.CharactersPrefabs[2], HomeTeamPlayers[i].gameObject.transform);
-                instancePlayerHome.transform.localPosition = new Vector3(0f, -1f, 0f);
-                instancePlayerHome.transform.localScale = gameController.CharactersScale;
-            }
-
-            for(int i = 1; i < AwayTeamPlayers.Length; i++)
-            {
-                GameObject instancePlayerAway = Instantiate(gameController.CharactersPrefabs[3], AwayTeamPlayers[i].gameObject.transform);
-                instancePlayerAway.transform.localPosition = new Vector3(0f, -1f, 0f);
-                instancePlayerAway.transform.localScale = gameController.CharactersScale;
-            }
-
+            GeneratePlayers();
             yield return new WaitForSeconds(0.1f);
         }
 

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TeamDataObject : ScriptableObject {
+	public PlayerData[] TeamPlayers;
+	public int PlayerCaptainID;
+}
