@@ -230,6 +230,8 @@ namespace UnityEngine
             this.x = x;
             this.y = y;
         }
+
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
     }
 
     public struct Vector3

@@ -34,6 +34,15 @@ public class PlayerControllerTests : SceneTest
     }
 
     [Fact]
+    public void PassWithNoTeammateAlongTheStickGoesAlongTheStick()
+    {
+        Run("wait 1", "set Joystick.UltimateJoystick.horizontalAxis 1", "click MatchController.ButtonPassClick", "wait 0.1");
+
+        Assert.Same(Home(9), Match.LastPlayerTouch);
+        Assert.Equal(new Vector3(20f, 0f, 0f), BallBody.velocity);
+    }
+
+    [Fact]
     public void PassWhileDefendingChangesTheSelectedPlayer()
     {
         Match.IsHomeBall = false;
@@ -71,6 +80,15 @@ public class PlayerControllerTests : SceneTest
         Assert.False(Home(10).PassOnFirstTouch);
         Assert.Same(Home(10), Match.LastPlayerTouch);
         Assert.Contains(Match.HomeTeamPlayers, p => p != Home(10) && AimError(p.transform.position) < 1f);
+    }
+
+    [Fact]
+    public void ComputerWinsTheBallFromAnIdleUserAndCarriesItAway()
+    {
+        Run("wait 4");
+
+        Assert.False(Match.LastPlayerTouch.HomePlayer);
+        Assert.True((Ball.position - Home(9).transform.position).magnitude > 5f);
     }
 
     [Fact]

@@ -87,10 +87,10 @@ public class PlayerController : MonoBehaviour
         {
             TakeBall();
 
-            if(PassOnFirstTouch)
+            if(PassOnFirstTouch || matchController.IsGoalkeeperBall)
             {
                 PassOnFirstTouch = false;
-                Kick(matchController.FreestPlayerFromOpponents(HomePlayer, this, false).transform.position, PassSpeed);
+                Pass(matchController.FreestPlayerFromOpponents(HomePlayer, this, false), goalDirection);
                 return;
             }
 
@@ -102,7 +102,7 @@ public class PlayerController : MonoBehaviour
                 }
                 else if(ClosestOpponent < 3f)
                 {
-                    Kick(matchController.FreestPlayerFromOpponents(HomePlayer, this, false).transform.position, PassSpeed);
+                    Pass(matchController.FreestPlayerFromOpponents(HomePlayer, this, false), goalDirection);
                 }
                 else
                 {
@@ -128,7 +128,7 @@ public class PlayerController : MonoBehaviour
             {
                 matchController.IsPassPending = false;
                 PlayerController receiver = matchController.MinorAnglePlayer(HomePlayer, direction, transform.position);
-                Kick(receiver.transform.position, PassSpeed);
+                Pass(receiver, direction);
                 matchController.SelectPlayer(receiver);
                 return;
             }
@@ -207,6 +207,11 @@ public class PlayerController : MonoBehaviour
         matchController.BallTransform.gameObject.GetComponent<Rigidbody>().velocity = Vector3.zero;
         matchController.BallTransform.position = new Vector3(transform.position.x + facing.x, 0.5f, transform.position.z + facing.z);
 
+        if(matchController.LastPlayerTouch && matchController.LastPlayerTouch.HomePlayer != HomePlayer)
+        {
+            matchController.LastPlayerTouch.lastKickTime = Time.time;
+        }
+
         matchController.LastPlayerTouch = this;
         matchController.IsHomeBall = HomePlayer;
         matchController.IsGoalkeeperBall = this == (HomePlayer ? matchController.HomeTeamPlayers[0] : matchController.AwayTeamPlayers[0]);
@@ -223,6 +228,12 @@ public class PlayerController : MonoBehaviour
         matchController.BallTransform.gameObject.GetComponent<Rigidbody>().velocity = (target - matchController.BallTransform.position).normalized * speed;
         matchController.IsGoalkeeperBall = false;
         lastKickTime = Time.time;
+    }
+
+    // A pass whose receiver is the passer himself goes along the pass's direction.
+    private void Pass(PlayerController receiver, Vector3 direction)
+    {
+        Kick(receiver == this ? matchController.BallTransform.position + direction : receiver.transform.position, PassSpeed);
     }
 
     private void RunTo(Vector3 target)
