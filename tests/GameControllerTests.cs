@@ -96,4 +96,19 @@ public class GameControllerTests : SceneTest
         Assert.Equal(Color.green, GUIManager.instance.images[19].color);
         Assert.Equal(Color.red, GUIManager.instance.images[20].color);
     }
+
+    [Fact]
+    public void ShootOutStillLevelAfterTenKicksEndsWithNoWinner()
+    {
+        Game.CurrentMatchID = 63;
+        Run("click GameController.StartMatch", "click MatchController.PenaltyInit", "wait 6");
+        for (int round = 0; round < 10; round++)
+        {
+            Run("click MatchController.ButtonPenaltyClick 1", "wait 8.5");
+        }
+
+        Assert.True(Shown(1) && !Shown(27));
+        Assert.False(Match.IsPenaltyShooting);
+        Assert.Equal(-1, Game.GetWinnerTeamID(63));
+    }
 }

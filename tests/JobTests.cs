@@ -59,7 +59,7 @@ public class JobTests : SceneTest
         PlaceBall(new Vector3(-50f, 0.5f, 20f));
         Run("trigger Ball HomeEndLine", "wait 1.6");
         Assert.Equal(Match.GoalkickTransform[0].position, Ball.position);
-        Assert.True(Home(0).PassOnFirstTouch && !Match.IsCorner);
+        Assert.True(Home(0).PassOnFirstTouch && !Match.IsCorner && Match.IsHomeBall);
     }
 
     [Fact]

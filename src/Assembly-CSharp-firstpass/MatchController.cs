@@ -1075,7 +1075,7 @@ public class MatchController : MonoBehaviour
         }
         else
         {
-            IsHomeBall = LastPlayerTouch.HomePlayer;
+            IsHomeBall = !LastPlayerTouch.HomePlayer;
         }
         
         yield return new WaitForSeconds(1f);
@@ -1523,7 +1523,7 @@ public class MatchController : MonoBehaviour
         int HomeScoreDiff = gameController.AwayPenaltyScore - gameController.HomePenaltyScore;
         int AwayScoreDiff = gameController.HomePenaltyScore - gameController.AwayPenaltyScore;
         
-        if(HomePenaltyRemain < HomeScoreDiff || AwayPenaltyRemain < AwayScoreDiff)
+        if(HomePenaltyRemain < HomeScoreDiff || AwayPenaltyRemain < AwayScoreDiff || PenaltyRound == 10)
         {
             hasPenalty = false;
         }
