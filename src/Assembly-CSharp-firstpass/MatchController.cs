@@ -461,7 +461,7 @@ public class MatchController : MonoBehaviour
     public PlayerController FreestPlayerFromOpponents(bool homeTeam, PlayerController thisPlayer, bool returnSecond)
     {
         List<playerDistance> pd = new List<playerDistance>();
-        PlayerController faultCrossPlayer;
+        PlayerController freestPlayer;
         
         if(homeTeam)
         {
@@ -511,15 +511,15 @@ public class MatchController : MonoBehaviour
             
             if(pd.Count > 0 && !returnSecond)
             {
-                faultCrossPlayer = HomeTeamPlayers[pd[0].playerID];
+                freestPlayer = HomeTeamPlayers[pd[0].playerID];
             }
             else if(pd.Count > 1 && returnSecond)
             {
-                faultCrossPlayer = HomeTeamPlayers[pd[1].playerID];
+                freestPlayer = HomeTeamPlayers[pd[1].playerID];
             }
             else
             {
-                faultCrossPlayer = thisPlayer;
+                freestPlayer = thisPlayer;
             }
         }
         else
@@ -570,19 +570,19 @@ public class MatchController : MonoBehaviour
             
             if(pd.Count > 0 && !returnSecond)
             {
-                faultCrossPlayer = AwayTeamPlayers[pd[0].playerID];
+                freestPlayer = AwayTeamPlayers[pd[0].playerID];
             }
             else if(pd.Count > 1 && returnSecond)
             {
-                faultCrossPlayer = AwayTeamPlayers[pd[1].playerID];
+                freestPlayer = AwayTeamPlayers[pd[1].playerID];
             }
             else
             {
-                faultCrossPlayer = thisPlayer;
+                freestPlayer = thisPlayer;
             }
         }
 
-        return faultCrossPlayer;
+        return freestPlayer;
     }
 
     public PlayerController MinorAnglePlayer(bool homeTeam, Vector3 initialDirection, Vector3 currentPosition)
