@@ -11,7 +11,7 @@ public class MiniFieldObject : MonoBehaviour {
 	
 	void Update () {
 		if (matchController.PlayingMatch) {
-			GetComponent<RectTransform>().localPosition = new Vector3(1.658f * TargetObjectTransform.localPosition.x - 0.9f, 1.56f * TargetObjectTransform.localPosition.z + 4.7f, 1f * 3.3f);
+			GetComponent<RectTransform>().localPosition = new Vector3(1.658f * TargetObjectTransform.localPosition.x - 0.9f, 1.56f * TargetObjectTransform.localPosition.z + 4.7f, 3.3f);
 		}
 	}
 }

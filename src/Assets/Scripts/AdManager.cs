@@ -193,31 +193,27 @@ public class AdManager : MonoBehaviour
 
     public void ForceUnityAds()
     {
+        if (Advertisement.IsReady())
         {
-            if (Advertisement.IsReady())
-            {
-                lastShow = "UnityAds";
-                Advertisement.Show();
-            }
-            else
-            {
-                Debug.Log("Unity Ads not loaded");
-            }
+            lastShow = "UnityAds";
+            Advertisement.Show();
+        }
+        else
+        {
+            Debug.Log("Unity Ads not loaded");
         }
     }
 
     public void ForceAppLovinAds()
     {
+        if (AppLovin.HasPreloadedInterstitial (null))
         {
-            if (AppLovin.HasPreloadedInterstitial (null))
-            {
-                lastShow = "AppLovin";
-                AppLovin.ShowInterstitial ();
-            }
-            else
-            {
-                Debug.Log("AppLovin not loaded");
-            }
+            lastShow = "AppLovin";
+            AppLovin.ShowInterstitial ();
+        }
+        else
+        {
+            Debug.Log("AppLovin not loaded");
         }
     }
 }

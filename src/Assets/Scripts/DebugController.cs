@@ -23,35 +23,35 @@ public class DebugController : MonoBehaviour {
     {
         if(gameController.TeamDataObjects.Length > 20)
         {
-            Debug.Log("Modo de Jogo: Copa. Número de Times: " + (gameController.TeamDataObjects.Length).ToString());
+            Debug.Log("Modo de Jogo: Copa. Número de Times: " + gameController.TeamDataObjects.Length.ToString());
         }
         else
         {
-            Debug.Log("Modo de Jogo: Pontos Corridos. Número de Times: " + (gameController.TeamDataObjects.Length).ToString());
+            Debug.Log("Modo de Jogo: Pontos Corridos. Número de Times: " + gameController.TeamDataObjects.Length.ToString());
         }
 
-        for (int t = 0; t < (gameController.TeamDataObjects.Length); t++)
+        for (int t = 0; t < gameController.TeamDataObjects.Length; t++)
         {
             for (int i = 0; i < 11; i++)
             {
                 if (gameController.TeamDataObjects[t].TeamPlayers[i].PlayerHairType > 8)
                 {
-                    Debug.Log("Cabelo com código (" + gameController.TeamDataObjects[t].TeamPlayers[i].PlayerHairType + ") inválido no Jogador " + (i).ToString() + " do time " + t.ToString() + ".");
+                    Debug.Log("Cabelo com código (" + gameController.TeamDataObjects[t].TeamPlayers[i].PlayerHairType + ") inválido no Jogador " + i.ToString() + " do time " + t.ToString() + ".");
                 }
 
                 if (gameController.TeamDataObjects[t].TeamPlayers[i].PlayerEyesColor > 5)
                 {
-                    Debug.Log("Olho com código (" + gameController.TeamDataObjects[t].TeamPlayers[i].PlayerEyesColor + ") inválido no Jogador " + (i).ToString() + " do time " + t.ToString() + ".");
+                    Debug.Log("Olho com código (" + gameController.TeamDataObjects[t].TeamPlayers[i].PlayerEyesColor + ") inválido no Jogador " + i.ToString() + " do time " + t.ToString() + ".");
                 }
 
                 if (gameController.TeamDataObjects[t].TeamPlayers[i].PlayerHairColor > 4)
                 {
-                    Debug.Log("Cor do Cabelo com código (" + gameController.TeamDataObjects[t].TeamPlayers[i].PlayerHairColor + ") inválido no Jogador " + (i).ToString() + " do time " + t.ToString() + ".");
+                    Debug.Log("Cor do Cabelo com código (" + gameController.TeamDataObjects[t].TeamPlayers[i].PlayerHairColor + ") inválido no Jogador " + i.ToString() + " do time " + t.ToString() + ".");
                 }
 
                 if (gameController.TeamDataObjects[t].TeamPlayers[i].PlayerSkinColor > 7)
                 {
-                    Debug.Log("Cor do Pele com código (" + gameController.TeamDataObjects[t].TeamPlayers[i].PlayerSkinColor + ") inválido no Jogador " + (i).ToString() + " do time " + t.ToString() + ".");
+                    Debug.Log("Cor do Pele com código (" + gameController.TeamDataObjects[t].TeamPlayers[i].PlayerSkinColor + ") inválido no Jogador " + i.ToString() + " do time " + t.ToString() + ".");
                 }
             }
         }
